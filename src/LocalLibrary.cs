@@ -35,7 +35,7 @@ namespace IfcWin
       try
       {
         string responseData = "";
-        responseData = IfcNet.SendRQandGetRS(IfcOTAMessage.OTA_ReadRQ(), "https://extranet.hotel-spider.com/shared/ota/2009A/OTA_HotelResNotif.php", IfcSettings.logFile);
+        responseData = IfcNet.SendRQandGetRS(IfcOTAMessage.OTA_ReadRQ(), IfcSettings.url, IfcSettings.logFile);
         // Ueberpruefe die Antwort auf Fehler
         if (IfcOTA.RSSuccess(responseData, IfcSettings.logFile).Equals("Success"))
         {
@@ -829,7 +829,7 @@ namespace IfcWin
     public static void SendConfirmation(string otaMessage)
     {
       string responseData = "";
-      responseData = IfcNet.SendRQandGetRS(otaMessage, "https://extranet.hotel-spider.com/shared/ota/2009A/OTA_HotelResNotif.php", IfcSettings.logFile);
+      responseData = IfcNet.SendRQandGetRS(otaMessage, IfcSettings.url, IfcSettings.logFile);
 
       if (responseData.Trim().StartsWith("<OTA_ErrorRS"))
       {
