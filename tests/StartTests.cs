@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Ifc;
+using Xunit;
+
+namespace IfcWin.Tests
+{
+  public class StartTests
+  {
+    [Fact]
+    public void LicenceCheckRefusesTheStandInHotel()
+    {
+      using (var workspace = new Workspace())
+      {
+        var hotel = IfcDBF.CheckLicense(IfcDBF.DBFPath(IfcSettings.localPath), IfcSettings.logFile);
+        Assert.Equal("Pension Platzhalter", hotel);
+        Assert.False(Program.license.Equals(hotel));
+      }
+    }
+
+    [Fact]
+    public void LicenceCheckWithoutHotelTableLogsAndRefuses()
+    {
+      using (var workspace = new Workspace())
+      {
+        Assert.Equal("", IfcDBF.CheckLicense(workspace.Folder, IfcSettings.logFile));
+        Assert.Contains("Die Lizenz konnte nicht geprüft werden", workspace.Log);
+      }
+    }
+
+    [Fact]
+    public void ConfigFpwNamesTheDataFolderWithoutDrive()
+    {
+      using (var workspace = new Workspace())
+      {
+        Assert.Equal(Path.Combine(workspace.Folder, "DATEN"), IfcDBF.DBFPath(workspace.Folder));
+        Assert.Equal("", IfcDBF.DLPath(workspace.Folder));
+        File.WriteAllText(workspace.Folder + "CONFIG.FPW", "RESOURCE = OFF\r\n");
+        Assert.Equal(workspace.Folder, IfcDBF.DBFPath(workspace.Folder));
+      }
+    }
+
+    [Fact]
+    public void WindowTimerPolls()
+    {
+      using (var workspace = new Workspace())
+      {
+        IfcSettings.url = "http://127.0.0.1:1/";
+        IfcSettings.interval = 1;
+        using (var form = new IfcForm())
+        {
+          Assert.Equal(Program.ifcName, form.Text);
+          var end = DateTime.Now.AddSeconds(20);
+          while (!workspace.Log.Contains("Fehlerhafte Daten wurden empfangen") && DateTime.Now < end)
+            Application.DoEvents();
+        }
+        Assert.Contains("Die Verbindung zu http://127.0.0.1:1/ ist fehlgeschlagen", workspace.Log);
+      }
+    }
+  }
+}
