@@ -22,7 +22,9 @@ namespace IfcWin
         if (entryArr[1].Trim().Equals("Keine neuen " + Program.dataRequest + " eingetroffen."))
         {
           IfcLog.DeleteLastLine(IfcSettings.logFile);
-          IfcLog.DeleteLastLine(IfcSettings.logFile);
+          // Nur eine vorige "Keine neuen ..."-Zeile wird zusammengefasst, andere Eintraege bleiben stehen
+          if (File.ReadLines(IfcSettings.logFile).LastOrDefault()?.EndsWith("Keine neuen " + Program.dataRequest + " eingetroffen.") == true)
+            IfcLog.DeleteLastLine(IfcSettings.logFile);
           IfcLog.WriteLog(IfcSettings.logFile, "| Keine neuen " + Program.dataRequest + " eingetroffen.");
         }
       }
@@ -865,15 +867,16 @@ namespace IfcWin
           var resDataArr = resData.Split(',');
           if (resDataArr.Length > 70) // 75: Anzahl an einzulesenden-/herauszusuchenden Daten in die CSV-Datei
           {
-            if (resDataArr[20].Equals("") && resDataArr[22].Equals(""))
-            {
-              IfcLog.WriteLog(IfcSettings.logFile, "Zimmeranzahl für die Reservierung: " + bookingNumber + " fehlt!");
-              IncompleteDAT(resDataArr, "Zimmeranzahl", directory);
-            }
-            else if (resDataArr[21].Equals("") && resDataArr[23].Equals(""))
+            // Ohne bekannten Zimmertyp werden auch keine Zimmer gezaehlt: der Zimmertyp wird zuerst geprueft
+            if (resDataArr[21].Equals("") && resDataArr[23].Equals(""))
             {
               IfcLog.WriteLog(IfcSettings.logFile, "Zimmertyp für die Reservierung: " + bookingNumber + " fehlt!");
               IncompleteDAT(resDataArr, "Zimmertyp", directory);
+            }
+            else if (resDataArr[20].Equals("") && resDataArr[22].Equals(""))
+            {
+              IfcLog.WriteLog(IfcSettings.logFile, "Zimmeranzahl für die Reservierung: " + bookingNumber + " fehlt!");
+              IncompleteDAT(resDataArr, "Zimmeranzahl", directory);
             }
             else if (resDataArr[26].Equals("") && resDataArr[27].Equals(""))
             {
