@@ -46,16 +46,16 @@ namespace IfcWin.Tests
     {
       using (var workspace = new Workspace())
       {
-        IfcSettings.url = "http://127.0.0.1:1/";
         IfcSettings.interval = 1;
+        using (workspace.StartSpider())
         using (var form = new IfcForm())
         {
           Assert.Equal(Program.ifcName, form.Text);
           var end = DateTime.Now.AddSeconds(20);
-          while (!workspace.Log.Contains("Fehlerhafte Daten wurden empfangen") && DateTime.Now < end)
+          while (workspace.Log == "" && DateTime.Now < end)
             Application.DoEvents();
         }
-        Assert.Contains("Die Verbindung zu http://127.0.0.1:1/ ist fehlgeschlagen", workspace.Log);
+        Assert.Contains("| Keine neuen Reservierungen eingetroffen.", workspace.Log);
       }
     }
   }

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using HotelSpider;
 using Ifc;
 using Xunit;
 
@@ -24,6 +27,24 @@ namespace IfcWin.Tests
       IfcSettings.ifcPath = Folder;
       IfcSettings.logFile = Folder + IfcSettings.logFileName;
       Environment.CurrentDirectory = Folder;
+    }
+
+    // The Hotel-Spider stand-in on a free loopback port, holding the given samples; the settings point at it.
+    public SpiderServer StartSpider(params string[] samples)
+    {
+      var reservations = Directory.CreateDirectory(Folder + "spider").FullName;
+      foreach (var sample in samples)
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "samples", sample), Path.Combine(reservations, sample));
+      var probe = new TcpListener(IPAddress.Loopback, 0);
+      probe.Start();
+      var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+      probe.Stop();
+      IfcSettings.hotelCode = "4711";
+      IfcSettings.user = "pension";
+      IfcSettings.password = "geheim";
+      var spider = new SpiderServer(port, reservations, "4711", "pension", "geheim");
+      IfcSettings.url = spider.Url;
+      return spider;
     }
 
     public string Log => File.Exists(IfcSettings.logFile) ? File.ReadAllText(IfcSettings.logFile) : "";
