@@ -15,7 +15,7 @@ namespace IfcWin.Tests
       {
         var hotel = IfcDBF.CheckLicense(IfcDBF.DBFPath(IfcSettings.localPath), IfcSettings.logFile);
         Assert.Equal("Pension Platzhalter", hotel);
-        Assert.False(Program.license.Equals(hotel));
+        Assert.NotEqual(Program.license, hotel);
       }
     }
 
@@ -38,6 +38,30 @@ namespace IfcWin.Tests
         Assert.Equal("", IfcDBF.DLPath(workspace.Folder));
         File.WriteAllText(workspace.Folder + "CONFIG.FPW", "RESOURCE = OFF\r\n");
         Assert.Equal(workspace.Folder, IfcDBF.DBFPath(workspace.Folder));
+      }
+    }
+
+    [Fact]
+    public void ShippedSettingsNameHotelSpiderAndAnInterval()
+    {
+      IfcSettings.setConfiguration(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IfcWin.ini"));
+      Assert.Equal("https://extranet.hotel-spider.com/shared/ota/2009A/OTA_HotelResNotif.php", IfcSettings.url);
+      Assert.Equal("", IfcSettings.hotelCode);
+      Assert.Equal(300, IfcSettings.interval);
+    }
+
+    [Fact]
+    public void LogIsMovedAsideOnlyPastItsLimit()
+    {
+      using (var workspace = new Workspace())
+      {
+        File.WriteAllText(IfcSettings.logFile, new string('x', 5 * 1024 * 1024));
+        IfcLog.CheckLogFile(IfcSettings.logFileName);
+        Assert.True(File.Exists(IfcSettings.logFile));
+        File.AppendAllText(IfcSettings.logFile, "x");
+        IfcLog.CheckLogFile(IfcSettings.logFileName);
+        Assert.False(File.Exists(IfcSettings.logFile));
+        Assert.Single(Directory.GetFiles(workspace.Folder, "IfcWin_*.log"));
       }
     }
 
