@@ -10,14 +10,14 @@ namespace Ifc
   static class IfcOTAMessage
   {
     private const string otaHeader = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n";
-    private const string otaNamespace = "xmlns=\"http://www.opentravel.org/OTA/2003/05\" Version=\"1.0\"";
+    private const string otaRootAttributes = "xmlns=\"http://www.opentravel.org/OTA/2003/05\" Version=\"1.0\"";
 
     /// <summary>
     /// Fragt die noch nicht abgeholten Reservierungen des Hotels ab.
     /// </summary>
     public static string OTA_ReadRQ()
     {
-      return otaHeader + "<OTA_ReadRQ " + otaNamespace + " TimeStamp=\"" + DateTime.Now.ToString("s") + "\">\n" +
+      return otaHeader + "<OTA_ReadRQ " + otaRootAttributes + " TimeStamp=\"" + DateTime.Now.ToString("s") + "\">\n" +
         "  <POS><Source><RequestorID ID=\"" + SecurityElement.Escape(IfcSettings.user) + "\" MessagePassword=\"" + SecurityElement.Escape(IfcSettings.password) + "\"/></Source></POS>\n" +
         "  <ReadRequests><HotelReadRequest HotelCode=\"" + SecurityElement.Escape(IfcSettings.hotelCode) + "\"><SelectionCriteria SelectionType=\"Undelivered\"/></HotelReadRequest></ReadRequests>\n" +
         "</OTA_ReadRQ>";
@@ -53,7 +53,7 @@ namespace Ifc
     /// </summary>
     public static string OTA_HotelResNotifRS(string resData)
     {
-      return otaHeader + "<OTA_HotelResNotifRS " + otaNamespace + " TimeStamp=\"" + DateTime.Now.ToString("s") + "\">\n" +
+      return otaHeader + "<OTA_HotelResNotifRS " + otaRootAttributes + " TimeStamp=\"" + DateTime.Now.ToString("s") + "\">\n" +
         "  <Success/>\n  <HotelReservations>" + resData + "</HotelReservations>\n</OTA_HotelResNotifRS>";
     }
   }
