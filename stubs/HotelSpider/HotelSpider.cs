@@ -39,8 +39,8 @@ namespace HotelSpider
 
     public static void Main(string[] args)
     {
-      new SpiderServer(int.Parse(args[0]), args[1], args[2], args[3], args[4]);
-      Console.WriteLine("Hotel-Spider stand-in listening on http://127.0.0.1:" + args[0] + "/");
+      var server = new SpiderServer(int.Parse(args[0]), args[1], args[2], args[3], args[4]);
+      Console.WriteLine("Hotel-Spider stand-in listening on " + server.Url);
       Thread.Sleep(Timeout.Infinite);
     }
 
