@@ -1,6 +1,7 @@
 using Ifc;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -363,12 +364,12 @@ namespace IfcWin
                         {
                           if (roomType[1].Equals("EZ"))
                           {
-                            var total = Convert.ToDouble(reader.Value);
+                            var total = Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture);
                             amountAfterTaxPerRoomAndTotal[1] = amountAfterTaxPerRoomAndTotal[1] + total;
                           }
                           else if (roomType[2].Equals("DZ"))
                           {
-                            var total = Convert.ToDouble(reader.Value);
+                            var total = Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture);
                             amountAfterTaxPerRoomAndTotal[2] = amountAfterTaxPerRoomAndTotal[2] + total;
                           }
                         }
@@ -389,7 +390,7 @@ namespace IfcWin
                         reader.MoveToAttribute(i);
                         if (reader.Name.Equals("AmountAfterTax"))
                         {
-                          amountAfterTaxPerRoomAndTotal[0] = Convert.ToDouble(reader.Value);
+                          amountAfterTaxPerRoomAndTotal[0] = Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture);
                         }
                       }
                       reader.MoveToElement();
@@ -490,7 +491,7 @@ namespace IfcWin
                     roomStayData[26] = pricePerNight.ToString();
                     if (roomStayData[26].Contains(",") || roomStayData[26].Contains("."))
                     {
-                      roomStayData[26] = roomStayData[26].Replace(",", "").Replace(".", "").Remove(roomStayData[26].Length - 2);
+                      roomStayData[26] = roomStayData[26].Replace(",", "").Replace(".", "").Remove(roomStayData[26].IndexOfAny(new[] { ',', '.' }));
                     }
                   }
                   else if (roomType[2].Equals("DZ"))
@@ -509,12 +510,13 @@ namespace IfcWin
                           var nightsDZ = byte.Parse(roomStayData[30]);
                           pricePerNight = amountAfterTaxPerRoomAndTotal[2] / singleRoomsCounterPerRoomAndTotal[2] / nightsDZ;
                         }
+                        pricePerNight = Math.Round(pricePerNight, 2);
                       }
                     }
                     roomStayData[27] = pricePerNight.ToString();
                     if (roomStayData[27].Contains(",") || roomStayData[27].Contains("."))
                     {
-                      roomStayData[27] = roomStayData[27].Replace(",", "").Replace(".", "").Remove(roomStayData[27].Length - 2);
+                      roomStayData[27] = roomStayData[27].Replace(",", "").Replace(".", "").Remove(roomStayData[27].IndexOfAny(new[] { ',', '.' }));
                     }
                   }
                   break;

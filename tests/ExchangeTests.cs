@@ -1,5 +1,7 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Ifc;
 using Xunit;
 
@@ -48,6 +50,29 @@ namespace IfcWin.Tests
 
         LocalLibrary.RequestData();
         Assert.EndsWith("| Keine neuen Reservierungen eingetroffen.", File.ReadAllLines(IfcSettings.logFile).Last());
+      }
+    }
+
+    [Fact]
+    public void FractionalPricesPerNightUnderAGermanCulture()
+    {
+      var culture = Thread.CurrentThread.CurrentCulture;
+      using (var workspace = new Workspace())
+      using (workspace.StartSpider("1-new-single.xml", "2-new-double.xml"))
+      {
+        foreach (var sample in Directory.GetFiles(workspace.Folder + "spider"))
+          File.WriteAllText(sample, File.ReadAllText(sample).Replace("240.00", "250.00").Replace("300.00", "299.99").Replace("Duration=\"2\"", "Duration=\"3\""));
+        try
+        {
+          Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+          LocalLibrary.RequestData();
+        }
+        finally
+        {
+          Thread.CurrentThread.CurrentCulture = culture;
+        }
+        Assert.Equal("83", File.ReadAllText(Internet("HS10001.DAT")).Split(',')[26]);
+        Assert.Equal("100", File.ReadAllText(Internet("HS10002.DAT")).Split(',')[27]);
       }
     }
 
