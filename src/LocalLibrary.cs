@@ -275,7 +275,7 @@ namespace IfcWin
                         else if (roomTypeX[0].Equals("DZ") || roomTypeX[0].Equals("MBZ"))
                         {
                           roomStayData[23] = roomTypeX[1];
-                          roomType[2] = roomTypeX[0];
+                          roomType[2] = "DZ";
                           roomType[0] = "";
                         }
                       }

@@ -77,6 +77,20 @@ namespace IfcWin.Tests
     }
 
     [Fact]
+    public void FamilyRoomGoesIntoTheDoubleRoomColumns()
+    {
+      using (var workspace = new Workspace())
+      using (workspace.StartSpider("2-new-double.xml"))
+      {
+        var sample = Path.Combine(workspace.Folder + "spider", "2-new-double.xml");
+        File.WriteAllText(sample, File.ReadAllText(sample).Replace("\"DBL\"", "\"FAM\""));
+        LocalLibrary.RequestData();
+        var family = File.ReadAllText(Internet("HS10002.DAT")).Split(',');
+        Assert.Equal(new[] { "Karl Beispiel", "1", "FAM-4", "150" }, new[] { family[15], family[22], family[23], family[27] });
+      }
+    }
+
+    [Fact]
     public void CancellationAndModificationGoToTheirFolders()
     {
       using (var workspace = new Workspace())
