@@ -718,7 +718,7 @@ namespace IfcWin
                   reader.Read();
                   if (specialRequestNodeIsUsed)
                   {
-                    roomStayData[71] = roomStayData[71] + reader.Value + "; ";
+                    roomStayData[71] = roomStayData[71] + reader.Value.Replace(',', ';') + "; ";
                     if (reader.Value.Trim().Equals("Non-Smoking"))
                       roomStayData[46] = "J";
                   }
