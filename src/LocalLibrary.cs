@@ -491,7 +491,7 @@ namespace IfcWin
                     roomStayData[26] = pricePerNight.ToString();
                     if (roomStayData[26].Contains(",") || roomStayData[26].Contains("."))
                     {
-                      roomStayData[26] = roomStayData[26].Replace(",", "").Replace(".", "").Remove(roomStayData[26].IndexOfAny(new[] { ',', '.' }));
+                      roomStayData[26] = roomStayData[26].Remove(roomStayData[26].IndexOfAny(new[] { ',', '.' }));
                     }
                   }
                   else if (roomType[2].Equals("DZ"))
@@ -516,7 +516,7 @@ namespace IfcWin
                     roomStayData[27] = pricePerNight.ToString();
                     if (roomStayData[27].Contains(",") || roomStayData[27].Contains("."))
                     {
-                      roomStayData[27] = roomStayData[27].Replace(",", "").Replace(".", "").Remove(roomStayData[27].IndexOfAny(new[] { ',', '.' }));
+                      roomStayData[27] = roomStayData[27].Remove(roomStayData[27].IndexOfAny(new[] { ',', '.' }));
                     }
                   }
                   break;
