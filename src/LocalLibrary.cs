@@ -180,14 +180,14 @@ namespace IfcWin
                       IfcLog.WriteLog(IfcSettings.logFile, "Cancelled Reservation: " + RoomStayDataForLog(roomStayData));
                       bookingNumbersArr[newResCount] = bookingNumbersPath;
                       newResCount = newResCount + 1;
-                      var bNoCan = bookingNumbersPath.Split('_');
-                      var bNoN = bNoCan[2] + " " + bNoCan[0];
-                      File.WriteAllText(IfcSettings.ifcPath + "Message.txt", "Folgende Reservierung wurde storniert: " + Environment.NewLine + "Buchungsnummer: " + bNoN + Environment.NewLine + "Firma: " + roomStayData[31] + Environment.NewLine + "Name: " + roomStayData[72] + " " + roomStayData[33] + Environment.NewLine + "Ankunft: " + roomStayData[29] + Environment.NewLine + "Bitte überprüfen sie ihre Emails.");
+                      var bookingNumberParts = bookingNumbersPath.Split('_');
+                      var bookingNumberWithSource = bookingNumberParts[2] + " " + bookingNumberParts[0];
+                      File.WriteAllText(IfcSettings.ifcPath + "Message.txt", "Folgende Reservierung wurde storniert: " + Environment.NewLine + "Buchungsnummer: " + bookingNumberWithSource + Environment.NewLine + "Firma: " + roomStayData[31] + Environment.NewLine + "Name: " + roomStayData[72] + " " + roomStayData[33] + Environment.NewLine + "Ankunft: " + roomStayData[29] + Environment.NewLine + "Bitte überprüfen sie ihre Emails.");
                       if (File.Exists(IfcSettings.ifcPath + "IfcMessage.exe"))
                       {
-                        System.Diagnostics.Process p4 = new System.Diagnostics.Process();
-                        p4.StartInfo.FileName = IfcSettings.ifcPath + "IfcMessage.exe";
-                        p4.Start();
+                        System.Diagnostics.Process messageProcess = new System.Diagnostics.Process();
+                        messageProcess.StartInfo.FileName = IfcSettings.ifcPath + "IfcMessage.exe";
+                        messageProcess.Start();
                         Thread.Sleep(2000);
                       }
                     }
@@ -199,14 +199,14 @@ namespace IfcWin
                       IfcLog.WriteLog(IfcSettings.logFile, "Modified Reservation: " + RoomStayDataForLog(roomStayData));
                       bookingNumbersArr[newResCount] = bookingNumbersPath;
                       newResCount = newResCount + 1;
-                      var bNoMod = bookingNumbersPath.Split('_');
-                      var bNoN = bNoMod[2] + " " + bNoMod[0];
-                      File.WriteAllText(IfcSettings.ifcPath + "Message.txt", "Folgende Reservierung wurde geändert: " + Environment.NewLine + "Buchungsnummer: " + bNoN + Environment.NewLine + "Firma: " + roomStayData[31] + Environment.NewLine + "Name: " + roomStayData[72] + " " + roomStayData[33] + Environment.NewLine + "Ankunft: " + roomStayData[29] + Environment.NewLine + "Bitte überprüfen sie ihre Emails.");
+                      var bookingNumberParts = bookingNumbersPath.Split('_');
+                      var bookingNumberWithSource = bookingNumberParts[2] + " " + bookingNumberParts[0];
+                      File.WriteAllText(IfcSettings.ifcPath + "Message.txt", "Folgende Reservierung wurde geändert: " + Environment.NewLine + "Buchungsnummer: " + bookingNumberWithSource + Environment.NewLine + "Firma: " + roomStayData[31] + Environment.NewLine + "Name: " + roomStayData[72] + " " + roomStayData[33] + Environment.NewLine + "Ankunft: " + roomStayData[29] + Environment.NewLine + "Bitte überprüfen sie ihre Emails.");
                       if (File.Exists(IfcSettings.ifcPath + "IfcMessage.exe"))
                       {
-                        System.Diagnostics.Process p5 = new System.Diagnostics.Process();
-                        p5.StartInfo.FileName = IfcSettings.ifcPath + "IfcMessage.exe";
-                        p5.Start();
+                        System.Diagnostics.Process messageProcess = new System.Diagnostics.Process();
+                        messageProcess.StartInfo.FileName = IfcSettings.ifcPath + "IfcMessage.exe";
+                        messageProcess.Start();
                         Thread.Sleep(2000);
                       }
                     }
@@ -265,16 +265,16 @@ namespace IfcWin
                       if (reader.Name.Equals("RoomTypeCode"))
                       {
                         roomType[0] = IfcDBF.GetRoomType(reader.Value, "Spider");
-                        var roomTypeX = roomType[0].Split(',');
-                        if (roomTypeX[0].Equals("EZ"))
+                        var categoryAndRoomType = roomType[0].Split(',');
+                        if (categoryAndRoomType[0].Equals("EZ"))
                         {
-                          roomStayData[21] = roomTypeX[1];
-                          roomType[1] = roomTypeX[0];
+                          roomStayData[21] = categoryAndRoomType[1];
+                          roomType[1] = categoryAndRoomType[0];
                           roomType[0] = "";
                         }
-                        else if (roomTypeX[0].Equals("DZ") || roomTypeX[0].Equals("MBZ"))
+                        else if (categoryAndRoomType[0].Equals("DZ") || categoryAndRoomType[0].Equals("MBZ"))
                         {
-                          roomStayData[23] = roomTypeX[1];
+                          roomStayData[23] = categoryAndRoomType[1];
                           roomType[2] = "DZ";
                           roomType[0] = "";
                         }
@@ -692,7 +692,7 @@ namespace IfcWin
                 case "SpecialRequest":
                   specialRequestNodeIsUsed = true;
                   commentsNodeIsUsed = false;
-                  var singleOrDubleroomName = "";
+                  var specialRequestName = "";
                   if (reader.HasAttributes)
                   {
                     for (int i = 0; i < reader.AttributeCount; i++)
@@ -700,14 +700,14 @@ namespace IfcWin
                       reader.MoveToAttribute(i);
                       if (reader.Name.Equals("Name"))
                       {
-                        singleOrDubleroomName = RemoveDoubleSpaceCharacters(reader.Value.Replace("\r\n", "").Replace("\n", "").Replace("\r", "").Replace(',', ';'));
+                        specialRequestName = RemoveDoubleSpaceCharacters(reader.Value.Replace("\r\n", "").Replace("\n", "").Replace("\r", "").Replace(',', ';'));
                         if (roomType[1].Equals("EZ"))
                         {
-                          roomStayData[71] = roomStayData[71] + singleRoomsCounterPerRoomAndTotal[1] + ". Zimmer: " + singleOrDubleroomName + ": ";
+                          roomStayData[71] = roomStayData[71] + singleRoomsCounterPerRoomAndTotal[1] + ". Zimmer: " + specialRequestName + ": ";
                         }
                         else if (roomType[2].Equals("DZ"))
                         {
-                          roomStayData[71] = roomStayData[71] + singleRoomsCounterPerRoomAndTotal[2] + ". Zimmer: " + singleOrDubleroomName + ": ";
+                          roomStayData[71] = roomStayData[71] + singleRoomsCounterPerRoomAndTotal[2] + ". Zimmer: " + specialRequestName + ": ";
                         }
                       }
                     }
@@ -773,14 +773,14 @@ namespace IfcWin
         File.WriteAllText(IfcDBF.DLPath(IfcSettings.localPath) + @"\IFC\internet\Spider\Cancelled\" + bookingNumbers + ".CAN", roomStayDataString, Encoding.Default);
         IfcLog.WriteLog(IfcSettings.logFile, "Cancelled Reservation: " + RoomStayDataForLog(roomStayData));
         bookingNumbersArr[newResCount] = bookingNumbersPath;
-        var bNoCan = bookingNumbersPath.Split('_');
-        var bNoN = bNoCan[2] + " " + bNoCan[0];
-        File.WriteAllText(IfcSettings.ifcPath + "Message.txt", "Folgende Reservierung wurde storniert: " + Environment.NewLine + "Buchungsnummer: " + bNoN + Environment.NewLine + "Firma: " + roomStayData[31] + Environment.NewLine + "Name: " + roomStayData[72] + " " + roomStayData[33] + Environment.NewLine + "Ankunft: " + roomStayData[29] + Environment.NewLine + "Bitte überprüfen sie ihre Emails.");
+        var bookingNumberParts = bookingNumbersPath.Split('_');
+        var bookingNumberWithSource = bookingNumberParts[2] + " " + bookingNumberParts[0];
+        File.WriteAllText(IfcSettings.ifcPath + "Message.txt", "Folgende Reservierung wurde storniert: " + Environment.NewLine + "Buchungsnummer: " + bookingNumberWithSource + Environment.NewLine + "Firma: " + roomStayData[31] + Environment.NewLine + "Name: " + roomStayData[72] + " " + roomStayData[33] + Environment.NewLine + "Ankunft: " + roomStayData[29] + Environment.NewLine + "Bitte überprüfen sie ihre Emails.");
         if (File.Exists(IfcSettings.ifcPath + "IfcMessage.exe"))
         {
-          System.Diagnostics.Process p4 = new System.Diagnostics.Process();
-          p4.StartInfo.FileName = IfcSettings.ifcPath + "IfcMessage.exe";
-          p4.Start();
+          System.Diagnostics.Process messageProcess = new System.Diagnostics.Process();
+          messageProcess.StartInfo.FileName = IfcSettings.ifcPath + "IfcMessage.exe";
+          messageProcess.Start();
           Thread.Sleep(2000);
         }
       }
@@ -791,14 +791,14 @@ namespace IfcWin
         File.WriteAllText(IfcDBF.DLPath(IfcSettings.localPath) + @"\IFC\internet\Spider\Modified\" + bookingNumbers + ".MOD", roomStayDataString, Encoding.Default);
         IfcLog.WriteLog(IfcSettings.logFile, "Modified Reservation: " + RoomStayDataForLog(roomStayData));
         bookingNumbersArr[newResCount] = bookingNumbersPath;
-        var bNoMod = bookingNumbersPath.Split('_');
-        var bNoN = bNoMod[2] + " " + bNoMod[0];
-        File.WriteAllText(IfcSettings.ifcPath + "Message.txt", "Folgende Reservierung wurde geändert: " + Environment.NewLine + "Buchungsnummer: " + bNoN + Environment.NewLine + "Firma: " + roomStayData[31] + Environment.NewLine + "Name: " + roomStayData[72] + " " + roomStayData[33] + Environment.NewLine + "Ankunft: " + roomStayData[29] + Environment.NewLine + "Bitte überprüfen sie ihre Emails.");
+        var bookingNumberParts = bookingNumbersPath.Split('_');
+        var bookingNumberWithSource = bookingNumberParts[2] + " " + bookingNumberParts[0];
+        File.WriteAllText(IfcSettings.ifcPath + "Message.txt", "Folgende Reservierung wurde geändert: " + Environment.NewLine + "Buchungsnummer: " + bookingNumberWithSource + Environment.NewLine + "Firma: " + roomStayData[31] + Environment.NewLine + "Name: " + roomStayData[72] + " " + roomStayData[33] + Environment.NewLine + "Ankunft: " + roomStayData[29] + Environment.NewLine + "Bitte überprüfen sie ihre Emails.");
         if (File.Exists(IfcSettings.ifcPath + "IfcMessage.exe"))
         {
-          System.Diagnostics.Process p5 = new System.Diagnostics.Process();
-          p5.StartInfo.FileName = IfcSettings.ifcPath + "IfcMessage.exe";
-          p5.Start();
+          System.Diagnostics.Process messageProcess = new System.Diagnostics.Process();
+          messageProcess.StartInfo.FileName = IfcSettings.ifcPath + "IfcMessage.exe";
+          messageProcess.Start();
           Thread.Sleep(2000);
         }
       }
@@ -848,10 +848,10 @@ namespace IfcWin
       {
         bookingNumberCheckBack[i] = " ";
       }
-      foreach (var students in bookingNumbersArr)
+      foreach (var bookingNumberPath in bookingNumbersArr)
       {
-        var bN = students.Split('_');
-        var bookingNumber = bN[0];
+        var bookingNumberParts = bookingNumberPath.Split('_');
+        var bookingNumber = bookingNumberParts[0];
         if (File.Exists(IfcDBF.DLPath(IfcSettings.localPath) + @"\IFC\internet\" + bookingNumber + ".RIN")
             || File.Exists(IfcDBF.DLPath(IfcSettings.localPath) + @"\IFC\internet\" + directory + @"\Cancelled\" + bookingNumber + ".CAN")
             || File.Exists(IfcDBF.DLPath(IfcSettings.localPath) + @"\IFC\internet\" + directory + @"\Modified\" + bookingNumber + ".MOD")
@@ -948,9 +948,9 @@ namespace IfcWin
 
       if (File.Exists(IfcSettings.ifcPath + "IfcMessage.exe"))
       {
-        System.Diagnostics.Process p6 = new System.Diagnostics.Process();
-        p6.StartInfo.FileName = IfcSettings.ifcPath + "IfcMessage.exe";
-        p6.Start();
+        System.Diagnostics.Process messageProcess = new System.Diagnostics.Process();
+        messageProcess.StartInfo.FileName = IfcSettings.ifcPath + "IfcMessage.exe";
+        messageProcess.Start();
         Thread.Sleep(2000);
       }
     }
