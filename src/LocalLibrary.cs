@@ -123,13 +123,13 @@ namespace IfcWin
       string[] roomType = new string[3];
       string[] roomStayData = new string[75];
       string[] bookingNumbersArr = new string[400];
-      string[] bookingNumbersEmptyArr = new string[400];
+      string[] checkedBookingNumbersArr = new string[400];
       double[] amountAfterTaxPerRoomAndTotal = new double[3];
-      int[] singleRoomsCounterPerRoomAndTotal = new int[3];
+      int[] roomsCounterPerRoomAndTotal = new int[3];
       int[] durationCounterPerRoomAndTotal = new int[3];
       int newResCount = 0;
       int guestCount = 0;
-      int xmlRootvar = 0;
+      int roomStaysCount = 0;
       byte amountUniqueID = 1;
       bool amountAfterTaxIsTotal = false;
       bool resGuestNodeIsUsed = false;
@@ -139,13 +139,13 @@ namespace IfcWin
       bool specialRequestNodeIsUsed = false;
       bool commentsNodeIsUsed = false;
       amountAfterTaxPerRoomAndTotal = IniArray(amountAfterTaxPerRoomAndTotal);
-      singleRoomsCounterPerRoomAndTotal = IniArray(singleRoomsCounterPerRoomAndTotal);
+      roomsCounterPerRoomAndTotal = IniArray(roomsCounterPerRoomAndTotal);
       durationCounterPerRoomAndTotal = IniArray(durationCounterPerRoomAndTotal);
       roomStayStatus = IniArray(roomStayStatus);
       roomType = IniArray(roomType);
       roomStayData = IniArray(roomStayData);
       bookingNumbersArr = IniArray(bookingNumbersArr);
-      bookingNumbersEmptyArr = IniArray(bookingNumbersEmptyArr);
+      checkedBookingNumbersArr = IniArray(checkedBookingNumbersArr);
 
       using (XmlReader reader = XmlReader.Create(new StringReader(xmlString)))
       {
@@ -158,7 +158,7 @@ namespace IfcWin
               switch (reader.Name)
               {
                 case "RoomStays":
-                  if (xmlRootvar > 0)
+                  if (roomStaysCount > 0)
                   {
                     for (int i = 0; i < roomStayData.Length; i++) // RoomStay
                     {
@@ -223,13 +223,13 @@ namespace IfcWin
                     specialRequestNodeIsUsed = false;
                     commentsNodeIsUsed = false;
                     amountAfterTaxPerRoomAndTotal = IniArray(amountAfterTaxPerRoomAndTotal);
-                    singleRoomsCounterPerRoomAndTotal = IniArray(singleRoomsCounterPerRoomAndTotal);
+                    roomsCounterPerRoomAndTotal = IniArray(roomsCounterPerRoomAndTotal);
                     durationCounterPerRoomAndTotal = IniArray(durationCounterPerRoomAndTotal);
                     roomStayStatus = IniArray(roomStayStatus);
                     roomType = IniArray(roomType);
                     roomStayData = IniArray(roomStayData);
                   }
-                  xmlRootvar++;
+                  roomStaysCount++;
                   break;
                 case "RoomStay":
                   if (reader.HasAttributes)
@@ -284,11 +284,11 @@ namespace IfcWin
                   }
                   if (roomType[1].Equals("EZ"))
                   {
-                    singleRoomsCounterPerRoomAndTotal[1]++;
+                    roomsCounterPerRoomAndTotal[1]++;
                   }
                   else if (roomType[2].Equals("DZ"))
                   {
-                    singleRoomsCounterPerRoomAndTotal[2]++;
+                    roomsCounterPerRoomAndTotal[2]++;
                   }
                   break;
                 case "GuestCounts":
@@ -452,7 +452,7 @@ namespace IfcWin
                         }
                         reader.MoveToElement();
                       }
-                      bookingNumbersPath = bookingNumbersPath + "_" + xmlRootvar + "_" + DateTime.Now.ToString("yyMMddhhmm") + "_10_HoRes";
+                      bookingNumbersPath = bookingNumbersPath + "_" + roomStaysCount + "_" + DateTime.Now.ToString("yyMMddhhmm") + "_10_HoRes";
                     }
                   }
                   resGuestNodeIsUsed = true;
@@ -471,19 +471,19 @@ namespace IfcWin
                   double pricePerNight = 0;
                   if (roomType[1].Equals("EZ"))
                   {
-                    if (singleRoomsCounterPerRoomAndTotal[1] > 0)
+                    if (roomsCounterPerRoomAndTotal[1] > 0)
                     {
-                      roomStayData[20] = singleRoomsCounterPerRoomAndTotal[1].ToString();
+                      roomStayData[20] = roomsCounterPerRoomAndTotal[1].ToString();
                       if (amountAfterTaxPerRoomAndTotal[1] > 0)
                       {
                         if (roomStayData[30].Equals("") || roomStayData[30].Equals(" "))
                         {
-                          pricePerNight = amountAfterTaxPerRoomAndTotal[1] / singleRoomsCounterPerRoomAndTotal[1] / (durationCounterPerRoomAndTotal[1] / singleRoomsCounterPerRoomAndTotal[1]);
+                          pricePerNight = amountAfterTaxPerRoomAndTotal[1] / roomsCounterPerRoomAndTotal[1] / (durationCounterPerRoomAndTotal[1] / roomsCounterPerRoomAndTotal[1]);
                         }
                         else
                         {
                           var nightsEZ = byte.Parse(roomStayData[30]);
-                          pricePerNight = amountAfterTaxPerRoomAndTotal[1] / singleRoomsCounterPerRoomAndTotal[1] / nightsEZ;
+                          pricePerNight = amountAfterTaxPerRoomAndTotal[1] / roomsCounterPerRoomAndTotal[1] / nightsEZ;
                         }
                         pricePerNight = Math.Round(pricePerNight, 2);
                       }
@@ -496,19 +496,19 @@ namespace IfcWin
                   }
                   else if (roomType[2].Equals("DZ"))
                   {
-                    if (singleRoomsCounterPerRoomAndTotal[2] > 0)
+                    if (roomsCounterPerRoomAndTotal[2] > 0)
                     {
-                      roomStayData[22] = singleRoomsCounterPerRoomAndTotal[2].ToString();
+                      roomStayData[22] = roomsCounterPerRoomAndTotal[2].ToString();
                       if (amountAfterTaxPerRoomAndTotal[2] > 0)
                       {
                         if (roomStayData[30].Equals("") || roomStayData[30].Equals(" "))
                         {
-                          pricePerNight = amountAfterTaxPerRoomAndTotal[2] / singleRoomsCounterPerRoomAndTotal[2] / (durationCounterPerRoomAndTotal[2] / singleRoomsCounterPerRoomAndTotal[2]);
+                          pricePerNight = amountAfterTaxPerRoomAndTotal[2] / roomsCounterPerRoomAndTotal[2] / (durationCounterPerRoomAndTotal[2] / roomsCounterPerRoomAndTotal[2]);
                         }
                         else
                         {
                           var nightsDZ = byte.Parse(roomStayData[30]);
-                          pricePerNight = amountAfterTaxPerRoomAndTotal[2] / singleRoomsCounterPerRoomAndTotal[2] / nightsDZ;
+                          pricePerNight = amountAfterTaxPerRoomAndTotal[2] / roomsCounterPerRoomAndTotal[2] / nightsDZ;
                         }
                         pricePerNight = Math.Round(pricePerNight, 2);
                       }
@@ -703,11 +703,11 @@ namespace IfcWin
                         specialRequestName = RemoveDoubleSpaceCharacters(reader.Value.Replace("\r\n", "").Replace("\n", "").Replace("\r", "").Replace(',', ';'));
                         if (roomType[1].Equals("EZ"))
                         {
-                          roomStayData[71] = roomStayData[71] + singleRoomsCounterPerRoomAndTotal[1] + ". Zimmer: " + specialRequestName + ": ";
+                          roomStayData[71] = roomStayData[71] + roomsCounterPerRoomAndTotal[1] + ". Zimmer: " + specialRequestName + ": ";
                         }
                         else if (roomType[2].Equals("DZ"))
                         {
-                          roomStayData[71] = roomStayData[71] + singleRoomsCounterPerRoomAndTotal[2] + ". Zimmer: " + specialRequestName + ": ";
+                          roomStayData[71] = roomStayData[71] + roomsCounterPerRoomAndTotal[2] + ". Zimmer: " + specialRequestName + ": ";
                         }
                       }
                     }
@@ -803,7 +803,7 @@ namespace IfcWin
         }
       }
 
-      bookingNumbersEmptyArr = CheckBookingNumbers("Spider", bookingNumbersArr);
+      checkedBookingNumbersArr = CheckBookingNumbers("Spider", bookingNumbersArr);
       try
       {
 
