@@ -338,13 +338,11 @@ namespace IfcWin
                           roomStayData[30] = reader.Value;
                           if (roomType[1].Equals("EZ"))
                           {
-                            var durationEZ = Convert.ToInt16(reader.Value);
-                            durationCounterPerRoomAndTotal[1] = durationCounterPerRoomAndTotal[1] + durationEZ;
+                            durationCounterPerRoomAndTotal[1] = durationCounterPerRoomAndTotal[1] + Convert.ToInt16(reader.Value);
                           }
                           else if (roomType[2].Equals("DZ"))
                           {
-                            var durationDZ = Convert.ToInt16(reader.Value);
-                            durationCounterPerRoomAndTotal[2] = durationCounterPerRoomAndTotal[2] + durationDZ;
+                            durationCounterPerRoomAndTotal[2] = durationCounterPerRoomAndTotal[2] + Convert.ToInt16(reader.Value);
                           }
                         }
                       }
@@ -364,13 +362,11 @@ namespace IfcWin
                         {
                           if (roomType[1].Equals("EZ"))
                           {
-                            var total = Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture);
-                            amountAfterTaxPerRoomAndTotal[1] = amountAfterTaxPerRoomAndTotal[1] + total;
+                            amountAfterTaxPerRoomAndTotal[1] = amountAfterTaxPerRoomAndTotal[1] + Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture);
                           }
                           else if (roomType[2].Equals("DZ"))
                           {
-                            var total = Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture);
-                            amountAfterTaxPerRoomAndTotal[2] = amountAfterTaxPerRoomAndTotal[2] + total;
+                            amountAfterTaxPerRoomAndTotal[2] = amountAfterTaxPerRoomAndTotal[2] + Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture);
                           }
                         }
                         if (reader.Name.Equals("CurrencyCode"))
@@ -812,8 +808,7 @@ namespace IfcWin
         File.WriteAllLines(IfcSettings.ifcPath + "ResCon.txt", File.ReadAllLines(IfcSettings.ifcPath + "ResCon.txt").Where(l => !string.IsNullOrWhiteSpace(l)));
 
         File.WriteAllText(IfcSettings.ifcPath + "ResConXML.txt", IfcOTAMessage.OTA_HotelResNotifRS(IfcOTAMessage.ResDataString(File.ReadAllLines(IfcSettings.ifcPath + "ResCon.txt"))));
-        var ResConXML = File.ReadAllText(IfcSettings.ifcPath + "ResConXML.txt");
-        SendConfirmation(ResConXML);
+        SendConfirmation(File.ReadAllText(IfcSettings.ifcPath + "ResConXML.txt"));
         IfcLog.WriteLog(IfcSettings.logFile, "Der Eingang folgender Nummern wurden besätigt:" + Environment.NewLine + File.ReadAllText(IfcSettings.ifcPath + "ResCon.txt"));
       }
       catch (System.Exception error)
