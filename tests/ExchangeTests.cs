@@ -40,9 +40,9 @@ namespace IfcWin.Tests
         Assert.Equal(76, single.Length);
         Assert.Equal(new[] { "Anna Muster", "1", "EZ-STD", "80", "15.01.2027", "3", "Muster", "Anna", "Switzerland", "CH", "CHE", "HS10001" },
           new[] { single[5], single[20], single[21], single[26], single[29], single[30], single[33], single[72], single[35], single[36], single[73], single[70] });
-        var twin = File.ReadAllText(Internet("HS10002.DAT")).Split(',');
+        var doubleRoom = File.ReadAllText(Internet("HS10002.DAT")).Split(',');
         Assert.Equal(new[] { "Karl Beispiel", "Eva Beispiel", "1", "DZ-STD", "150", "10.02.2027", "2", "Beispiel AG", "Germany", "DEU" },
-          new[] { twin[15], twin[16], twin[22], twin[23], twin[27], twin[29], twin[30], twin[31], twin[35], twin[73] });
+          new[] { doubleRoom[15], doubleRoom[16], doubleRoom[22], doubleRoom[23], doubleRoom[27], doubleRoom[29], doubleRoom[30], doubleRoom[31], doubleRoom[35], doubleRoom[73] });
         Assert.False(File.Exists(Internet("HS10001.RIN")));
         Assert.Equal(new[] { "HS10001", "HS10002" }, spider.Confirmed.OrderBy(id => id));
         Assert.Contains("Der Eingang der Reservierung: HS10002 wurde erfolgreich bestätigt.", workspace.Log);
